@@ -15,7 +15,7 @@ using Action = Himsa.Noah.Modules.Action;
 
 namespace Noah
 {
-    using Himsa.Noah.Modules.Registration;
+    using static Himsa.Noah.Modules.Registration;
 
     /// <summary>
     /// Owns the host ModuleAPI and the callback handler, and encodes the vendor/module pair the

@@ -6,7 +6,6 @@ using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Seldavex.MvvmTools.Localization;
 using Himsa.Noah.Modules;
 using Newtonsoft.Json;
 using Noah.Converters;
@@ -171,9 +170,7 @@ internal class NoahClient : PropertyChangeHelper, IClient
     public string LastName
     {
         get { return m_noahPatient.LastName; }
-        // This setter only creates the exception without throwing it, so assignments are silently
-        // ignored; the State setter does the same.
-        set { new NotImplementedException(); }
+        set { throw new NotImplementedException(); }
     }
 
     public Gender Gender
@@ -221,7 +218,7 @@ internal class NoahClient : PropertyChangeHelper, IClient
     public string State
     {
         get { return m_noahPatient.Province; }
-        set { new NotImplementedException(); }
+        set { throw new NotImplementedException(); }
     }
 
     public string Country

@@ -4,7 +4,6 @@ using Common.Data.Common;
 using Common.Interfaces.Data;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Seldavex.MvvmTools.Localization;
 using Himsa.Noah.Modules;
 using Newtonsoft.Json;
 using Action = Himsa.Noah.Modules.Action;
@@ -15,8 +14,7 @@ namespace Noah.Common;
 /// Journal note kept in an action with code 256. The public data holds the text and the private
 /// data holds JSON with a Guid that stays stable across saves.
 /// </summary>
-internal class NoahJournal : JournalData
-   
+internal class NoahJournal : JournalData, IJournal
 {
     const short NoahJournalFormat = 100;
     private InternalData m_internalData;

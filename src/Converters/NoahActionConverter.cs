@@ -10,7 +10,6 @@ using Common.Data.Vo;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
-using Seldavex.MvvmTools.Helpers.Extensions;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Himsa.Noah.Modules;
 using Newtonsoft.Json;
@@ -20,6 +19,7 @@ using Noah.Enums;
 using NoahData;
 using ToolsClr;
 using Action = Himsa.Noah.Modules.Action;
+using DataSetConverter = NoahData.DataSetConverter;
 
 namespace Noah.Converters;
 
