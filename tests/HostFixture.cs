@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Common.Interfaces.Data;
 using Himsa.Noah.Modules;
 using Microsoft.Win32;
 using Noah;
@@ -40,6 +41,13 @@ namespace Noah.Tests
         {
             using (var key = Registry.LocalMachine.CreateSubKey(NoahKey))
                 key.SetValue("Version", "4.12.1");
+        }
+
+        protected IDatabase Connect()
+        {
+            var database = Helper.CreateDatabase();
+            database.Connect();
+            return database;
         }
 
         protected static NoahHelper NewHelper(short module) => new NoahHelper { VendorId = Vendor, ModuleId = module, ModuleName = "Tests" };
