@@ -138,8 +138,9 @@ namespace Noah
             }
             catch (Exception ex)
             {
-                // Any exception after the host connect still leaves IsConnected true.
+                // An exception after the host connect undoes it, so a later Connect starts again.
                 ErrorLogger.Log("NoahDatabase", ex.ToString());
+                Disconnect();
                 return ConnectionResult.Failure;
             }
             return ConnectionResult.Success;
@@ -150,8 +151,9 @@ namespace Noah
             if (!IsConnected)
                 return true;
 
-            // The helper disposes its ModuleAPI, so the cached reference is dropped as well; the
-            // event subscription stays in place.
+            // The helper disposes its ModuleAPI, so the handler leaves its publisher and the cached
+            // reference is dropped as well.
+            ModuleApi.EventPublisher.Notify -= OnNoahModuleApiEvent;
             m_noahHelper.Disconnect();
             m_moduleApi = null;
             IsConnected = false;

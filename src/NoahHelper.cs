@@ -67,6 +67,9 @@ namespace Noah
         public void Dispose()
         {
             Disconnect();
+            // An API made without a connection, or left by a failed one, is released as well.
+            m_moduleApi?.Dispose();
+            m_moduleApi = null;
             m_noahLockObject = null;
             m_callBackHandler = null;
         }
@@ -385,6 +388,7 @@ namespace Noah
             }
             catch (Exception ex)
             {
+                ErrorLogger.Log("NOAH", ex.ToString());
             }
         }
 
