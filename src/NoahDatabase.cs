@@ -123,7 +123,7 @@ namespace Noah
 
                 // The host may ask about patient switching or disconnecting from here on, so the
                 // callback must point at this database first.
-                m_noahHelper.SCallBackHandler.NOAHDatabase = this;
+                m_noahHelper.CallBackHandler.NOAHDatabase = this;
 
                 // Set before UpdateClient, which reads ModuleApi.CurrentPatient and expects a live
                 // connection.

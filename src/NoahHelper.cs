@@ -84,7 +84,7 @@ namespace Noah
             }
         }
 
-        internal NoahCallBackHandler SCallBackHandler => m_callBackHandler;
+        internal NoahCallBackHandler CallBackHandler => m_callBackHandler;
 
         #region INoahHelper
         public short VendorId { get; set; }
