@@ -42,13 +42,13 @@ namespace Noah
                 // Check noah version
                 if (m_noahVersion == null)
                 {
-                    var noah4PathKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\HIMSA\Installationinfo\Noah\v4");
-                    if (noah4PathKey != null)
+                    var noahV4Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\HIMSA\Installationinfo\Noah\v4");
+                    if (noahV4Key != null)
                     {
-                        string noahV4Path = (string)noah4PathKey.GetValue("Version");
-                        if (!string.IsNullOrEmpty(noahV4Path))
+                        string noahV4Version = (string)noahV4Key.GetValue("Version");
+                        if (!string.IsNullOrEmpty(noahV4Version))
                         {
-                            if (Version.TryParse(noahV4Path, out Version version))
+                            if (Version.TryParse(noahV4Version, out Version version))
                                 m_noahVersion = version;
                         }
                     }
