@@ -11,6 +11,7 @@ using Common.SuiteTools;
 using Himsa.Noah.Modules;
 using Microsoft.Win32;
 using Noah.Common;
+using Noah.Enums;
 using Action = Himsa.Noah.Modules.Action;
 
 namespace Noah
@@ -333,14 +334,14 @@ namespace Noah
             switch (moduleId)
             {
                 case global::Common.Interfaces.Enums.ModuleId.Audiometry:
-                    return 1;
+                    return (short)NoahDataTypeCode.Audiogram;
                 case global::Common.Interfaces.Enums.ModuleId.Tympanometry:
                     switch (earside)
                     {
                         case Earside.Left:
-                            return 3;
+                            return (short)NoahDataTypeCode.ImpLeft;
                         default:
-                            return 4;
+                            return (short)NoahDataTypeCode.ImpRight;
                     }
 
                 case global::Common.Interfaces.Enums.ModuleId.Otoscopy:
@@ -370,7 +371,7 @@ namespace Noah
                 case global::Common.Interfaces.Enums.ModuleId.ButtonPress:
                     return 126;
                 case global::Common.Interfaces.Enums.ModuleId.HeadSensor:
-                    return 1;
+                    return (short)NoahDataTypeCode.Audiogram;
                 default:
                     // Any other module makes registration through GetDataTypes throw.
                     throw new ArgumentException("NoahCode not defined for ModuleId.");
