@@ -21,7 +21,6 @@ internal class NoahJournal : JournalData, IJournal
     private Action m_noahAction;
     NoahClient m_client;
     public NoahJournal(NoahClient client, Action action)
-       
     {
         m_noahAction = action;
         m_client = client;
@@ -35,8 +34,7 @@ internal class NoahJournal : JournalData, IJournal
         IsReadOnly = m_createDate.Date != DateTime.Today;
     }
   
-    public NoahJournal(NoahClient client = null) 
-
+    public NoahJournal(NoahClient client = null)
     {
         m_internalData = new InternalData();
         m_client = client;
